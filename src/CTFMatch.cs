@@ -307,6 +307,7 @@ public class CTFMatch : MonoBehaviour
 
         Loading.open = true;
         Destroy(GameObject.Find("/Music"));
+        Globals.g_map = arena;
         UnityEngine.SceneManagement.SceneManager.LoadScene("Scenes/World/" + arena);
     }
 
@@ -321,6 +322,7 @@ public class CTFMatch : MonoBehaviour
 
         Loading.open = true;
         Destroy(GameObject.Find("/Music"));
+        Globals.g_map = s.lobby;
         UnityEngine.SceneManagement.SceneManager.LoadScene("Scenes/World/" + s.lobby);
     }
 }

@@ -69,10 +69,9 @@ public class Launch : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler {
         if ( allowLaunch ) {
             allowLaunch = false;
             yield return new WaitForSeconds(0.5f);
-            // Reads the visible Text children rather than InputField.text, so a masked password
-            // field would send what it displays.
-            var Pseudo = GameObject.Find("/Canvas/Pseudo/Text").GetComponent<Text>().text;
-            var Password = GameObject.Find("/Canvas/Pass/Text").GetComponent<Text>().text;
+            // Reads what was typed, not the visible Text child, which a masked field fills with its mask.
+            var Pseudo = GameObject.Find("/Canvas/Pseudo").GetComponent<InputField>().text;
+            var Password = GameObject.Find("/Canvas/Pass").GetComponent<InputField>().text;
 
             WWWForm form = new WWWForm();
             form.AddField("nickname", Pseudo);
@@ -114,10 +113,9 @@ public class Launch : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler {
                         }
                         yield return null;
                     }
-                    // Only reached on a non-empty reply. A network error or an empty body leaves
-                    // allowLaunch false, so the button stays dead until a restart.
-                    allowLaunch = true;
                 }
+                // Whatever the reply, even a network error or an empty body, the player may try again.
+                allowLaunch = true;
             }
         }
     }

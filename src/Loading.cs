@@ -29,6 +29,9 @@ public class Loading : MonoBehaviour
     static void SceneArrived(Scene scene, LoadSceneMode mode)
     {
         gateShutAt = Time.unscaledTime;
+        // A world map is a scene with the player in it: chat is allowed there, and its loading screen fades out.
+        Globals.canChat = GameObject.Find("/Player") != null;
+        if (Globals.canChat) close = true;
     }
 
     void Update()

@@ -37,6 +37,13 @@ public class Movement : MonoBehaviour
         tilemap = GameObject.Find("/Map/Grid/Floor").GetComponent<Tilemap>();
     }
 
+    // Arriving on a map: stand where the save, the login or the trip says, facing that way.
+    private void Start()
+    {
+        transform.position = new Vector3(Globals.g_pos_x, Globals.g_pos_y, transform.position.z);
+        player_anim_direction = Globals.g_pos_dir;
+    }
+
     void FixedUpdate()
     {
         // While any overlay has the keyboard, the input is zeroed, which stops the character and

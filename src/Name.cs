@@ -1,5 +1,6 @@
 using UnityEngine;
 using UnityEngine.InputSystem;
+using UnityEngine.UI;
 
 public class Name : MonoBehaviour
 {
@@ -11,6 +12,7 @@ public class Name : MonoBehaviour
         // The offset is captured once at Start, so the name keeps its initial distance from the
         // player.
         offset = transform.position - playerTransform.position;
+        transform.Find("Text").GetComponent<Text>().text = Globals.nickname;
     }
 
     void Update()

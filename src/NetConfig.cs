@@ -20,7 +20,9 @@ public static class NetConfig
     public const string StatsUrl = "https://www.game-service.example/v2/stats.php";
     public const string ShopUrl = "https://www.game-service.example/v2/shop.php";
     public const string EquipmentUrl = "https://www.game-service.example/v2/equipment.php";
+    public const string BagUrl = "https://www.game-service.example/v2/bag.php";
     public const string CtfUrl = "https://www.game-service.example/v2/ctf.php";
+    public const string RebornUrl = "https://www.game-service.example/v2/reborn.php";
 
     /// <summary>
     /// At 0.5 against 0.06, this cadence runs roughly eight times slower than SendInterval.
