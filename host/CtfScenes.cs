@@ -29,14 +29,15 @@ namespace Host
             room.gameObject.SetActive(true);
         }
 
-        /// <summary>A 12x10 room (TeamZone trigger) with its door in the top wall, the door's box where one stands to use it.</summary>
+        /// <summary>A 12x10 room (TeamZone trigger) entered from the hall below through its door; the door's box
+        /// straddles the wall, so it is reached from inside the room and from the hall.</summary>
         static void TeamRoom(Transform map, TeamZone.Side side, Vector2 at)
         {
             var room = Make(side + "Room", map);
             room.transform.position = at;
             Box(room, new Vector2(12f, 10f), true);
             room.AddComponent<TeamZone>().side = side;
-            var door = Sprite("Door", room.transform, new Vector2(0f, 4.25f), "Props/door");
+            var door = Sprite("Door", room.transform, new Vector2(0f, -5f), "Props/door");
             Box(door, new Vector2(2f, 1.5f), true);
             door.AddComponent<CTFDoor>().side = side;
         }
@@ -62,7 +63,7 @@ namespace Host
         /// <summary>A side's 4x4 capture zone, scoring only with the other side's flag.</summary>
         static void Capture(Transform map, TeamZone.Side side, Vector2 at, string flag)
         {
-            var zone = Sprite(side + "Capture", map, at, "Props/capture");
+            var zone = Sprite(side + "Capture", map, at);
             Box(zone, new Vector2(4f, 4f), true);
             var capture = zone.AddComponent<CaptureZone>();
             capture.side = side;

@@ -18,8 +18,6 @@ public static class Gear
     private static List<GearPiece> owned = new List<GearPiece>();
     // One piece a slot at most.
     private static List<GearPiece> worn = new List<GearPiece>();
-    // A reply older than one already applied is dropped, as in Inventory.
-    private static int sent, applied;
 
     [Serializable]
     private class Reply
@@ -101,10 +99,10 @@ public static class Gear
     private static void Send(string what, string args)
     {
         string url = NetConfig.EquipmentUrl + "?do=" + what + "&uid=" + Globals.uid + args;
-        MainMenu.Run(Call(++sent, url));
+        MainMenu.Run(Call(url));
     }
 
-    private static IEnumerator Call(int mine, string url)
+    private static IEnumerator Call(string url)
     {
         using (UnityWebRequest www = UnityWebRequest.Get(url))
         {
@@ -120,8 +118,6 @@ public static class Gear
                 Debug.LogWarning("[Gear] equipment request failed: " + www.error + "\n" + url);
                 yield break;
             }
-            if (mine <= applied) { yield break; }
-            applied = mine;
             owned = r.owned ?? new List<GearPiece>();
             worn = r.worn ?? new List<GearPiece>();
             Changed();

@@ -17,9 +17,6 @@ public static class Inventory
     /// <summary>Bumped on every change, so the menus know when to redraw.</summary>
     public static int Version;
 
-    // Requests sent, and the newest whose reply was applied: a reply older than one already
-    // applied would undo a change here.
-    private static int sent, applied;
     private static readonly Dictionary<string, Sprite> icons = new Dictionary<string, Sprite>();
 
     [Serializable]
@@ -139,10 +136,10 @@ public static class Inventory
     private static void Send(string what, string args, Action<List<ItemSlot>> then)
     {
         string url = NetConfig.BagUrl + "?do=" + what + "&uid=" + Globals.uid + args;
-        MainMenu.Run(Call(++sent, url, then));
+        MainMenu.Run(Call(url, then));
     }
 
-    private static IEnumerator Call(int mine, string url, Action<List<ItemSlot>> then)
+    private static IEnumerator Call(string url, Action<List<ItemSlot>> then)
     {
         using (UnityWebRequest www = UnityWebRequest.Get(url))
         {
@@ -159,13 +156,9 @@ public static class Inventory
                 yield break;
             }
             if (r.bag == null) { r.bag = new List<ItemSlot>(); }
-            if (mine > applied)
-            {
-                applied = mine;
-                Bag = r.bag;
-                Bar = r.bar ?? new List<ItemSlot>();
-                Version++;
-            }
+            Bag = r.bag;
+            Bar = r.bar ?? new List<ItemSlot>();
+            Version++;
             if (then != null) { then(r.bag); }
         }
     }

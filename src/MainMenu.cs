@@ -1,4 +1,5 @@
 using System.Collections;
+using System.Collections.Generic;
 using TMPro;
 using UnityEngine;
 using UnityEngine.InputSystem;
@@ -25,6 +26,7 @@ public class MainMenu : MonoBehaviour
 
     public static bool Open { get; private set; }
     private static MainMenu instance;
+    private static readonly Queue<IEnumerator> requests = new Queue<IEnumerator>();
 
     private readonly MenuItems items = new MenuItems();
     private readonly MenuEquipment equipment = new MenuEquipment();
@@ -34,6 +36,7 @@ public class MainMenu : MonoBehaviour
     // Whether the loaded scene is a world map, decided once the scene has arrived.
     private bool inWorld;
     private bool arrived;
+    private bool sending;
 
     [RuntimeInitializeOnLoadMethod(RuntimeInitializeLoadType.BeforeSceneLoad)]
     private static void Bootstrap()
@@ -45,10 +48,21 @@ public class MainMenu : MonoBehaviour
         SceneManager.sceneLoaded += (scene, mode) => { if (instance != null) { instance.arrived = true; } };
     }
 
-    /// <summary>Runs a request for Inventory or Gear; before the menu exists nothing is sent.</summary>
-    public static void Run(IEnumerator work)
+    /// <summary>
+    /// Runs the requests of Inventory and Gear one after another, so each reply tells of every
+    /// change sent before it. Requests made before the menu exists wait for it.
+    /// </summary>
+    public static void Run(IEnumerator request)
     {
-        if (instance != null) { instance.StartCoroutine(work); }
+        requests.Enqueue(request);
+        if (instance != null && !instance.sending) { instance.StartCoroutine(instance.Send()); }
+    }
+
+    private IEnumerator Send()
+    {
+        sending = true;
+        while (requests.Count > 0) { yield return StartCoroutine(requests.Dequeue()); }
+        sending = false;
     }
 
     private void Awake()

@@ -139,7 +139,8 @@ namespace UnityEngine
                 if (go.name != parts[0] || !go.activeInHierarchy) continue;
                 if (rooted && go.transform.parent != null) continue;
                 Transform t = parts.Length == 1 ? go.transform : go.transform.Find(string.Join("/", parts, 1, parts.Length - 1));
-                if (t != null && t.gameObject.activeInHierarchy) return t.gameObject;
+                // Past an active first object a path is followed like Transform.Find, inactive children included.
+                if (t != null && (parts.Length > 1 || t.gameObject.activeInHierarchy)) return t.gameObject;
             }
             return null;
         }
