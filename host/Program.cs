@@ -71,6 +71,8 @@ namespace Host
 
         public static void Boot()
         {
+            // The debug switch a build would set in the Inspector.
+            Globals.debug = Environment.GetEnvironmentVariable("GAME_DEBUG") == "1";
             Engine.SceneBuilder = Scenes.Build;
             Engine.Boot(Scenes.Launcher, typeof(Globals).Assembly);
         }

@@ -1,5 +1,5 @@
-// Stand-in for the world maps' hand-placed objects: map configs, a sign, a teleport each way, the revival
-// portal, experience, and the scenery that runs by itself (fireplace, strip, layer order, group alpha, sun, PvP icons).
+// Stand-in for the world maps' hand-placed objects: map configs, a sign, a teleport each way, a revival
+// portal on each map, experience, and the scenery that runs by itself (fireplace, strip, layer order, group alpha, sun, PvP icons).
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -47,12 +47,7 @@ namespace Host
 
                 Teleporter(root, InnTeleport, FieldMap, FieldArrival, "down");
 
-                // The revival portal: its sprite child only shows while the player is down.
-                var portal = Piece("RevivalPoint", root, new Vector2(12.5f, -25.5f));
-                Box(portal, new Vector2(1.5f, 1.5f), true);
-                Sprite("Portal", portal.transform, Vector2.zero, "Events/evento2");
-                portal.AddComponent<RevivalPoint>();
-                portal.SetActive(true);
+                Portal(root, new Vector2(12.5f, -25.5f));
 
                 var fire = Piece("Foyer", root, new Vector2(6.5f, -8.5f));
                 Sprite("Top", fire.transform, new Vector2(0f, 1f));
@@ -73,6 +68,7 @@ namespace Host
                 config.gameObject.SetActive(true);
 
                 Teleporter(root, FieldTeleport, InnMap, InnArrival, "up");
+                Portal(root, new Vector2(10f, -10f));
 
                 // A stream across the field, tiled six times and scrolling.
                 var strip = Sprite("Ruisseau", root, new Vector2(24f, -30f), "Chipsets/Interieure 1");
@@ -80,6 +76,16 @@ namespace Host
 
                 Make("SunShadows", root).AddComponent<SunShadows>();
             }
+        }
+
+        /// <summary>The revival portal: its sprite child only shows while the player is down.</summary>
+        static void Portal(Transform root, Vector2 at)
+        {
+            var portal = Piece("RevivalPoint", root, at);
+            Box(portal, new Vector2(1.5f, 1.5f), true);
+            Sprite("Portal", portal.transform, Vector2.zero, "Events/evento2");
+            portal.AddComponent<RevivalPoint>();
+            portal.SetActive(true);
         }
 
         static void Teleporter(Transform root, Vector2 at, string to, Vector2 arrival, string dir)

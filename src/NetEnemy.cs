@@ -46,11 +46,13 @@ public class NetEnemy : MonoBehaviour
     public bool IsDead { get { return state == "dead"; } }
     public bool IsChasing { get { return state == "chase"; } }
 
-    /// <summary>A player's solid body, this client's or another's.</summary>
+    /// <summary>A player's body: this client's solid one, or another player's.</summary>
     public static bool IsPlayerCollider(Collider2D c)
     {
-        if (c == null || c.isTrigger) return false;
-        return c.GetComponentInParent<Movement>() != null || c.GetComponentInParent<RemotePlayerV2>() != null;
+        if (c == null) return false;
+        RemotePlayerV2 remote = c.GetComponentInParent<RemotePlayerV2>();
+        if (remote != null) return c == remote.Body;
+        return !c.isTrigger && c.GetComponentInParent<Movement>() != null;
     }
 
     public static NetEnemy Make(State s)

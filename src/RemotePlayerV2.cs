@@ -25,9 +25,8 @@ public class RemotePlayerV2 : MonoBehaviour
     private bool seen;
     private OtherPlayerSetup setup;
     private SortingGroup sorting;
-    private BoxCollider2D solid;
+    private BoxCollider2D body;
     private ChatBubble bubble;
-    private GameObject ignoring;
 
     public bool Alive { get { return last == null || last.alive == 1; } }
     public bool Held { get { return last != null && !string.IsNullOrEmpty(last.heldBy); } }
@@ -47,8 +46,11 @@ public class RemotePlayerV2 : MonoBehaviour
             part.AddComponent<SpriteRenderer>();
         }
         go.AddComponent<SortingGroup>();
+        // A trigger: nobody is boxed in by a friend, and an NPC easing toward the host's report is
+        // never stopped by where another screen drew him a moment ago.
         BoxCollider2D box = go.AddComponent<BoxCollider2D>();
         box.size = new Vector2(0.6f, 0.4f);
+        box.isTrigger = true;
         RemotePlayerV2 r = go.AddComponent<RemotePlayerV2>();
         r.Uid = p.uid;
         r.target = new Vector2(p.x, p.y);
@@ -60,7 +62,7 @@ public class RemotePlayerV2 : MonoBehaviour
     private void Awake()
     {
         sorting = GetComponent<SortingGroup>();
-        solid = GetComponent<BoxCollider2D>();
+        body = GetComponent<BoxCollider2D>();
     }
 
     public void Apply(NetPlayer p)
@@ -113,12 +115,13 @@ public class RemotePlayerV2 : MonoBehaviour
         return v > 0f ? 1f : -1f;
     }
 
+    /// <summary>The body a swing can reach.</summary>
+    public Collider2D Body { get { return body; } }
+
     private void Update()
     {
-        PassThroughLocalPlayer();
         CrateBody crate = GetComponent<CrateBody>();
         Transform carrier = Held ? NetProp.CarrierTransform(last.heldBy) : null;
-        if (solid != null) solid.enabled = !Held;
         if (carrier != null)
         {
             // Held: drawn where his carrier holds things, behind him when he faces up.
@@ -140,15 +143,5 @@ public class RemotePlayerV2 : MonoBehaviour
 
         GameObject player = GameObject.Find("/Player");
         if (player != null) sorting.sortingOrder = next.y > player.transform.position.y ? 3 : 5;
-    }
-
-    /// <summary>Players walk through each other, so nobody is boxed in by a friend.</summary>
-    private void PassThroughLocalPlayer()
-    {
-        GameObject player = GameObject.Find("/Player");
-        if (player == null || player == ignoring || solid == null) return;
-        ignoring = player;
-        foreach (Collider2D c in player.GetComponents<Collider2D>())
-            if (c != null && !c.isTrigger) Physics2D.IgnoreCollision(solid, c, true);
     }
 }

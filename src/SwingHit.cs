@@ -30,7 +30,7 @@ public static class SwingHit
             }
 
             RemotePlayerV2 other = c.GetComponentInParent<RemotePlayerV2>();
-            if (other == null || c.isTrigger || other.Uid == uid) continue;
+            if (other == null || c != other.Body || other.Uid == uid) continue;
             if (!other.Alive || other.Held || !Pvp.CanHit(other.Pvp)) continue;
             if (!alreadyHit.Add("player:" + other.Uid)) continue;
             bool pcrit;

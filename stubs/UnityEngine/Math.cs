@@ -192,7 +192,8 @@ namespace UnityEngine
     public struct LayerMask
     {
         public int value;
-        static readonly string[] names = { "Default", "TransparentFX", "Ignore Raycast", null, "Water", "UI" };
+        // Unity's built-in layers, then the project's own user layers (SunShadows').
+        static readonly string[] names = { "Default", "TransparentFX", "Ignore Raycast", null, "Water", "UI", null, null, "ShadowCaster", "ShadowSolid", "ShadowArt" };
         public static int NameToLayer(string name) => name == null ? -1 : Array.IndexOf(names, name);
         public static implicit operator int(LayerMask m) => m.value;
         public static implicit operator LayerMask(int v) => new LayerMask { value = v };
