@@ -27,6 +27,7 @@ namespace Host
             room.leftLabel = "Equipe bleue";
             room.rightLabel = "Equipe rouge";
             room.gameObject.SetActive(true);
+            Teleporter(map, LobbyExit, FieldMap, LobbyExitArrival, "down");
         }
 
         /// <summary>A 12x10 room (TeamZone trigger) entered from the hall below through its door; the door's box

@@ -12,6 +12,9 @@ namespace Host
         // Where each teleport stands and where it puts the player (beside the other map's teleport).
         public static readonly Vector2 InnTeleport = new Vector2(30.5f, -24.5f), FieldTeleport = new Vector2(24f, -3.5f);
         public static readonly Vector2 InnArrival = new Vector2(30.5f, -22.5f), FieldArrival = new Vector2(24f, -6f);
+        // The field's gate to the capture-the-flag lobby and back.
+        public static readonly Vector2 LobbyGate = new Vector2(40f, -20f), LobbyArrival = new Vector2(24f, -34f);
+        public static readonly Vector2 LobbyExit = new Vector2(24f, -36.5f), LobbyExitArrival = new Vector2(40f, -22f);
 
         static partial void AddWorldPieces(string map)
         {
@@ -68,6 +71,7 @@ namespace Host
                 config.gameObject.SetActive(true);
 
                 Teleporter(root, FieldTeleport, InnMap, InnArrival, "up");
+                Teleporter(root, LobbyGate, CtfLobby, LobbyArrival, "up");
                 Portal(root, new Vector2(10f, -10f));
 
                 // A stream across the field, tiled six times and scrolling.
