@@ -47,6 +47,12 @@ public class Carry : MonoBehaviour
             return true;
         }
 
+        // A carried player goes through a teleport with his carrier.
+        if (HoldingPlayer && Teleport.TryUse())
+        {
+            return true;
+        }
+
         if (HoldingPlayer)
         {
             DropPlayer();

@@ -60,6 +60,8 @@ public class LoginQueue : MonoBehaviour
                     Globals.maxHP = int.Parse(results[16]);
                     Globals.currentMP = int.Parse(results[17]);
                     Globals.maxMP = int.Parse(results[18]);
+                    // The PvP switch as it was saved, when the reply carries it after the 19 fields.
+                    Pvp.Restore(results.Length > 19 && results[19] == "1");
                     // Sets the facing direction before the world scene loads, so the player first
                     // appears facing the saved way.
                     Movement.player_anim_direction = Globals.g_pos_dir;

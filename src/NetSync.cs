@@ -64,6 +64,7 @@ public class NetSync : MonoBehaviour
 
     public bool IsHost { get { return host != "" && host == Globals.uid; } }
 
+    /// <summary>One for the whole run, kept across levels; it works only while a map with a /Player is loaded.</summary>
     [RuntimeInitializeOnLoadMethod(RuntimeInitializeLoadType.BeforeSceneLoad)]
     private static void Bootstrap()
     {
@@ -412,7 +413,7 @@ public class NetSync : MonoBehaviour
             + "&skin_hairstyle=" + Globals.skin_hairstyle + "&skin_body=" + Globals.skin_body
             + "&skin_weapon=" + Globals.skin_weapon + "&race=" + Esc(Globals.race) + "&classe=" + Esc(Globals.classe)
             + "&currentHP=" + Globals.currentHP + "&maxHP=" + Globals.maxHP
-            + "&currentMP=" + Globals.currentMP + "&maxMP=" + Globals.maxMP;
+            + "&currentMP=" + Globals.currentMP + "&maxMP=" + Globals.maxMP + "&pvp=" + (Pvp.On ? 1 : 0);
         using (UnityWebRequest www = UnityWebRequest.Get(url))
         {
             yield return www.SendWebRequest();

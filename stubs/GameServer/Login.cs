@@ -9,9 +9,9 @@ namespace GameServer
 	{
 		// getCharacterData's fields in LoginQueue's order; saveCharacterData names them the same way.
 		static readonly string[] Fields = { "nickname", "exp", "level", "kimas", "g_map", "g_pos_x", "g_pos_y", "g_pos_dir",
-			"skin_sex", "skin_head", "skin_hairstyle", "skin_body", "skin_weapon", "race", "classe", "currentHP", "maxHP", "currentMP", "maxMP" };
+			"skin_sex", "skin_head", "skin_hairstyle", "skin_body", "skin_weapon", "race", "classe", "currentHP", "maxHP", "currentMP", "maxMP", "pvp" };
 		// What an account without a character reads (the empty map sends it to CharacterCreation) and a first save starts from.
-		static readonly string[] NoCharacter = { "", "0", "1", "0", "", "0", "0", "down", "1", "1", "1", "1", "1", "Humain-Femme", "Guerrier", "48", "48", "38", "38" };
+		static readonly string[] NoCharacter = { "", "0", "1", "0", "", "0", "0", "down", "1", "1", "1", "1", "1", "Humain-Femme", "Guerrier", "48", "48", "38", "38", "0" };
 
 		[Route("/v2/open.php")]
 		string Open(Request r)
@@ -51,6 +51,8 @@ namespace GameServer
 				var a = AccountOf(r.Q.GetValueOrDefault("uid"));
 				if (a == null) return "Session invalide.";
 				var c = (string[])(a.Character ?? NoCharacter).Clone();
+				// A character from the data file may stop before the saved PvP switch: it is off.
+				if (c.Length < Fields.Length) { Array.Resize(ref c, Fields.Length); c[Fields.Length - 1] = "0"; }
 				c[0] = a.Nickname;
 				return string.Join("╨╚", c);
 			}
@@ -64,6 +66,8 @@ namespace GameServer
 				var a = AccountOf(r.Q.GetValueOrDefault("uid"));
 				if (a == null) return "Session invalide.";
 				var c = (string[])(a.Character ?? NoCharacter).Clone();
+				// A character from the data file may stop before the saved PvP switch: it is off.
+				if (c.Length < Fields.Length) { Array.Resize(ref c, Fields.Length); c[Fields.Length - 1] = "0"; }
 				c[0] = a.Nickname;
 				for (int i = 1; i < Fields.Length; i++)
 					if (r.Q.TryGetValue(Fields[i], out var v)) c[i] = v;

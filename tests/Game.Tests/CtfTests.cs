@@ -41,12 +41,10 @@ namespace Game.Tests
                 JsonNode.Parse(http.GetStringAsync(address + "/v2/ctf.php?uid=" + Uid + "&classic=1&map=" + Uri.EscapeDataString(map) + "&do=" + what).Result);
         }
 
-        /// <summary>Aria straight into a CTF map (the flags seeded as the arena's props), Novice as the other player.</summary>
+        /// <summary>Aria straight into a CTF map (the flags are the arena's props), Novice as the other player.</summary>
         static Play Enter(string map, out Other other)
         {
             var game = new Play("Scenes/World/" + map);
-            var sync = game.Server.Data["sync"]["maps"].AsObject();
-            if (!sync.ContainsKey(Arena)) sync[Arena] = new JsonObject { ["props"] = game.Server.Data["ctf"]["flags"].DeepClone() };
             Globals.uid = Other.Login(game.Server, "Aria", "aria123");
             Globals.g_map = map;
             other = new Other(game.Server, "Novice", "novice123");

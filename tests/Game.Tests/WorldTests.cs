@@ -439,7 +439,18 @@ namespace Game.Tests
             Play.Press(Key.NumpadPlus);
             Assert.False(Pvp.On);
             Play.Press(Key.Escape);
-            Pvp.Restore(true);
+        }
+
+        [Fact]
+        public void TheSavedPvpSwitchComesBackOnceWithTheCharacter()
+        {
+            using var game = new Play();
+            using var http = new System.Net.Http.HttpClient();
+            var form = new System.Net.Http.FormUrlEncodedContent(new System.Collections.Generic.Dictionary<string, string> { ["nickname"] = "Aria", ["password"] = "aria123" });
+            var uid = http.PostAsync(game.Server.Address + "/events/game/classic/login/", form).Result.Content.ReadAsStringAsync().Result.Substring(2);
+            http.GetStringAsync(game.Server.Address + "/events/game/classic/saveCharacterData/?data=1&uid=" + uid + "&pvp=1").Wait();
+            game.LogIn();
+            Assert.True(Pvp.On);
             Pvp.Restore(false);
             Assert.True(Pvp.On);
         }
