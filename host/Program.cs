@@ -84,7 +84,8 @@ namespace Host
             var rest = words.Length > 1 ? words[1] : "";
             switch (words[0])
             {
-                case "press": Engine.Press(ParseKey(rest)); return 0.05;
+                // A tap lasts as long as a finger's, so the physics steps see it too.
+                case "press": held = ParseKey(rest); Engine.KeyDown(held); return 0.05;
                 case "hold":
                     var parts = rest.Split(' ');
                     held = ParseKey(parts[0]);
