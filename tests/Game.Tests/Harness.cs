@@ -20,7 +20,7 @@ namespace Game.Tests
         public readonly GameServer.Server Server;
         public readonly List<string> Log = new List<string>();
 
-        /// <summary>A new game on a new server; `server` null starts one, "" leaves GAME_SERVER as it is.</summary>
+        /// <summary>A new game on a new server, or, without one, on whatever GAME_SERVER names.</summary>
         public Play(string scene = Scenes.Launcher, bool withServer = true)
         {
             ResetStatics();
