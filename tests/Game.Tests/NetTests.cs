@@ -133,7 +133,7 @@ namespace Game.Tests
             for (int i = 0; i < 40; i++) { Play.Run(0.5f); far = Mathf.Max(far, Vector2.Distance(npc.transform.position, home)); }
             Assert.InRange(far, 0.5f, npc.leash + 1f);                                      // one step may sit past the edge
             var told = two.Sync().npcs[0];
-            Assert.Equal(npc.transform.position.x, told.x, 1);
+            Assert.Equal(npc.transform.position.x, told.x, 0.2f);                            // as of the last report
 
             // Facing it from below (the crate sits above its walk), Space shows its lines; it holds still,
             // turned to the speaker, on both ends.
