@@ -51,8 +51,6 @@ namespace GameServer
 				var a = AccountOf(r.Q.GetValueOrDefault("uid"));
 				if (a == null) return "Session invalide.";
 				var c = (string[])(a.Character ?? NoCharacter).Clone();
-				// A character from the data file may stop before the saved PvP switch: it is off.
-				if (c.Length < Fields.Length) { Array.Resize(ref c, Fields.Length); c[Fields.Length - 1] = "0"; }
 				c[0] = a.Nickname;
 				return string.Join("╨╚", c);
 			}
@@ -66,8 +64,6 @@ namespace GameServer
 				var a = AccountOf(r.Q.GetValueOrDefault("uid"));
 				if (a == null) return "Session invalide.";
 				var c = (string[])(a.Character ?? NoCharacter).Clone();
-				// A character from the data file may stop before the saved PvP switch: it is off.
-				if (c.Length < Fields.Length) { Array.Resize(ref c, Fields.Length); c[Fields.Length - 1] = "0"; }
 				c[0] = a.Nickname;
 				for (int i = 1; i < Fields.Length; i++)
 					if (r.Q.TryGetValue(Fields[i], out var v)) c[i] = v;

@@ -52,7 +52,8 @@ namespace GameServer
 			foreach (var a in s.Data["accounts"].AsArray())
 				s.accounts.Add(new Account {
 					Nickname = (string)a["nickname"], Password = (string)a["password"],
-					Character = a["character"] is JsonArray c ? c.Select(x => x.ToString()).ToArray() : null
+					// A character from the data file may stop before the saved PvP switch: it is off.
+					Character = a["character"] is JsonArray c ? c.Select(x => x.ToString()).Concat(Enumerable.Repeat("0", Math.Max(0, Fields.Length - c.Count))).ToArray() : null
 				});
 			foreach (var m in typeof(Server).GetMethods(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static))
 				if (m.GetCustomAttribute<RouteAttribute>() is RouteAttribute r)
