@@ -10,10 +10,10 @@ namespace Host
         public const string CtfLobby = "Vesparae/CTF/Lobby";
         public const string CtfArena = "Vesparae/CTF/Arena";
 
-        static partial void AddCtfScenes(string name, ref bool built)
+        static partial void AddCtfScenes(string name)
         {
-            if (name == "Scenes/World/" + CtfLobby) { BuildLobby(); built = true; }
-            else if (name == "Scenes/World/" + CtfArena) { BuildArena(); built = true; }
+            if (name == "Scenes/World/" + CtfLobby) BuildLobby();
+            else if (name == "Scenes/World/" + CtfArena) BuildArena();
         }
 
         static void BuildLobby()

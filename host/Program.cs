@@ -117,11 +117,12 @@ namespace Host
             if (Scenes.Clicks.TryGetValue(go, out var click)) click();
         }
 
-        /// <summary>The text of every visible label with its object's path, then one status line.</summary>
+        /// <summary>The text of every visible label with its object's path, the drawn sprites, then one status line.</summary>
         public static string Screen()
         {
             var sb = new StringBuilder();
             foreach (var root in Engine.Roots) Labels(root.transform, "", sb);
+            foreach (var root in Engine.Roots) Sprites(root.transform, "", sb);
             var player = GameObject.Find("/Player");
             var at = player == null ? "" : string.Format(CultureInfo.InvariantCulture, " pos=({0:0.00},{1:0.00}) facing={2}",
                 player.transform.position.x, player.transform.position.y, Movement.player_anim_direction);
@@ -145,6 +146,19 @@ namespace Host
             var image = go.GetComponent<Image>();
             if (image != null && image.enabled && image.sprite != null && image.color.a > 0f) sb.Append(path).Append(" [").Append(image.sprite.name).Append("]\n");
             foreach (Transform child in t) Labels(child, path, sb);
+        }
+
+        /// <summary>One line for each sprite the world would draw: path, sprite, position, sorting order, flip.</summary>
+        static void Sprites(Transform t, string path, StringBuilder sb)
+        {
+            var go = t.gameObject;
+            if (!go.activeSelf) return;
+            path += "/" + go.name;
+            var sr = go.GetComponent<SpriteRenderer>();
+            if (sr != null && sr.enabled && sr.sprite != null && sr.color.a > 0f)
+                sb.AppendFormat(CultureInfo.InvariantCulture, "{0} [{1}] at ({2:0.00},{3:0.00}) order={4}{5}{6}\n", path, sr.sprite.name,
+                    t.position.x, t.position.y, sr.sortingOrder, sr.flipX ? " flipX" : "", sr.flipY ? " flipY" : "");
+            foreach (Transform child in t) Sprites(child, path, sb);
         }
     }
 }

@@ -20,8 +20,7 @@ namespace Host
 
         static partial void AddWorldPieces(string map);
         static partial void AddTradePieces(string map);
-        static partial void AddNetPieces(string map);
-        static partial void AddCtfScenes(string name, ref bool built);
+        static partial void AddCtfScenes(string name);
 
         public static bool Build(string name)
         {
@@ -33,11 +32,9 @@ namespace Host
             if (!name.StartsWith("Scenes/World/")) return false;
             string map = name.Substring("Scenes/World/".Length);
             BuildWorld();
-            bool built = false;
-            AddCtfScenes(name, ref built);
+            AddCtfScenes(name);
             AddWorldPieces(map);
             AddTradePieces(map);
-            AddNetPieces(map);
             return true;
         }
 

@@ -28,6 +28,11 @@ public class CTFCountdown : MonoBehaviour
 
     static CTFCountdown instance;
 
+    // True until the last number has gone: the input gate that a closing loading
+    // screen reopens leaves the fight frozen meanwhile.
+    public static bool Holding => instance != null && !instance.released;
+    bool released;
+
     Image number;
     static Sprite[] sheet;
 
@@ -88,6 +93,7 @@ public class CTFCountdown : MonoBehaviour
         for (int n = first; n >= 1; n--)
             yield return Beat("depart_" + n, 1f);
 
+        released = true;
         Globals.canMove = true;
         Globals.canAttack = true;
 

@@ -56,6 +56,8 @@ public class Loading : MonoBehaviour
     private static void OpenTheGate()
     {
         Globals.preventEverything = false;
+        // A match countdown running under the loading screen releases the fight itself.
+        if (CTFCountdown.Holding) return;
         Globals.canMove = true;
         Globals.canAttack = true;
     }

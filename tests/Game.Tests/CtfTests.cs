@@ -72,15 +72,20 @@ namespace Game.Tests
         /// <summary>Blue READY at the blue door, red READY from the other player: both go to the arena and load.</summary>
         static void StartMatch(Other other, bool waitCountdown = true)
         {
+            BothReady(other);
+            Assert.True(Play.Until(() => Scenes.Current == "Scenes/World/" + Arena && CTFConfig.Current != null));
+            Assert.True(Play.Until(() => CTFMatch.State.myLoaded == 1 && CTFMatch.State.state == "starting"));
+            Assert.Equal("running", (string)other.Ctf("loaded", Arena)["state"]);
+            if (waitCountdown) Assert.True(Play.Until(() => CTFMatch.State.state == "running" && CTFMatch.State.startsIn == 0 && Globals.canMove));
+        }
+
+        static void BothReady(Other other)
+        {
             Put(10f, -19.6f);
             Play.Press(Key.Space);
             Play.Press(Key.Space);
             Assert.True(Play.Until(() => CTFMatch.State.blueReady == 1));
             other.Ctf("ready&side=1");
-            Assert.True(Play.Until(() => Scenes.Current == "Scenes/World/" + Arena && CTFConfig.Current != null));
-            Assert.True(Play.Until(() => CTFMatch.State.myLoaded == 1 && CTFMatch.State.state == "starting"));
-            Assert.Equal("running", (string)other.Ctf("loaded", Arena)["state"]);
-            if (waitCountdown) Assert.True(Play.Until(() => CTFMatch.State.state == "running" && CTFMatch.State.startsIn == 0 && Globals.canMove));
         }
 
         [Fact]
@@ -137,6 +142,28 @@ namespace Game.Tests
             Play.Press(Key.NumpadPlus);
             Assert.False(Pvp.On);
             Assert.Equal("error", AudioSource.Heard.Last());
+        }
+
+        [Fact]
+        public void Job2_TheLastToLoadIsFrozenThroughTheNumbers()
+        {
+            using var game = Enter(Lobby, out var other);
+            // The loading screens a login leaves behind, which shut and reopen the input gate on every trip.
+            var screens = Scenes.Make("LoadingScreens");
+            screens.AddComponent<Loading>();
+            UnityEngine.Object.DontDestroyOnLoad(screens);
+            BothReady(other);
+            other.Ctf("loaded", Arena);
+            // His own "loaded" starts the match, and his loading screen closes under the numbers.
+            Assert.True(Play.Until(() => GameObject.Find("/CTFCountdown") != null));
+            Loading.close = true;
+            Play.Hold(Key.LeftArrow, 2.5f);
+            Assert.Equal(new Vector2(10f, -20f), At);
+            Assert.False(Globals.preventEverything || Globals.canMove || Globals.canAttack);
+            Assert.True(Play.Until(() => Globals.canMove && Globals.canAttack, 5));
+            Assert.True(GameObject.Find("/Music").GetComponent<AudioSource>().isPlaying);
+            Play.Hold(Key.LeftArrow, 0.5f);
+            Assert.True(At.x < 10f);
         }
 
         static string Digits() => string.Join(" ", GameObject.Find("/CTFClock/Digits")?.GetComponentsInChildren<Image>()

@@ -28,7 +28,7 @@ namespace Game.Tests
         {
             using var game = new Play();
             game.Server.Data["open"]["opened"] = 0;
-            Assert.True(Play.Until(() => Said("<color=#DD0000>Shin Sekai Online CLASSIC est ouvert.</color>")));
+            Assert.True(Play.Until(() => Said("<color=#DD0000>Le serveur est ouvert.</color>")));
             Play.Run(5f);
             Assert.False(Launch.allowLaunch);
             Assert.DoesNotContain("Verification", Console());

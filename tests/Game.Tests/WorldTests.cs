@@ -279,6 +279,25 @@ namespace Game.Tests
             Assert.Equal(6f * 1f, strip.size.x, 2);
         }
 
+        [Fact]
+        public void NotesGoRoundSixVoicesAndANullClipPlaysNothing()
+        {
+            using var game = new Play(Inn);
+            var notes = Scenes.Make("Notes").AddComponent<NotePlayer>();
+            AudioSource.Heard.Clear();
+            notes.Play(null, 2f);
+            Assert.Empty(notes.GetComponents<AudioSource>());
+            Assert.Empty(AudioSource.Heard);
+            var clip = Resources.Load<AudioClip>("Musics/ctf");
+            for (int i = 0; i < 7; i++) notes.Play(clip, 1f + i / 10f);
+            var voices = notes.GetComponents<AudioSource>();
+            Assert.Equal(6, voices.Length);
+            Assert.Equal(7, AudioSource.Heard.Count);
+            Assert.Equal(1.6f, voices[0].pitch, 3);              // the seventh note, on the first voice
+            Assert.Equal(1.1f, voices[1].pitch, 3);
+            Assert.Equal(1.5f, voices[5].pitch, 3);
+        }
+
         // ----- the rules -----------------------------------------------------------------
 
         [Fact]
