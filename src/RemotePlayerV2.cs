@@ -39,13 +39,15 @@ public class RemotePlayerV2 : MonoBehaviour
     {
         GameObject go = new GameObject("Remote " + p.nickname);
         go.transform.position = new Vector3(p.x, p.y, 0f);
-        foreach (string layer in Layers)
+        // Distinct orders, as the player's layers have; GroupAlpha hands them out again in its own order.
+        for (int i = 0; i < Layers.Length; i++)
         {
-            GameObject part = new GameObject(layer);
+            GameObject part = new GameObject(Layers[i]);
             part.transform.SetParent(go.transform, false);
-            part.AddComponent<SpriteRenderer>();
+            part.AddComponent<SpriteRenderer>().sortingOrder = i + 1;
         }
         go.AddComponent<SortingGroup>();
+        go.AddComponent<GroupAlpha>();
         // A trigger: nobody is boxed in by a friend, and an NPC easing toward the host's report is
         // never stopped by where another screen drew him a moment ago.
         BoxCollider2D box = go.AddComponent<BoxCollider2D>();

@@ -98,6 +98,9 @@ namespace Game.Tests
             Assert.True(Seen(() => Novice.transform.position == new Vector3(24f, -15f, 0f)));
             Play.Run(0.1f);
             Assert.Equal(3, Novice.GetComponent<SortingGroup>().sortingOrder);           // further up: behind
+            string[] layers = { "Skeleton", "Body", "Hairstyle", "Head", "Weapon" };           // his layers stand as the player's
+            Assert.Equal(layers.Select(l => Player.transform.Find(l).GetComponent<SpriteRenderer>().sortingOrder),
+                layers.Select(l => Novice.transform.Find(l).GetComponent<SpriteRenderer>().sortingOrder));
             Assert.Contains(Engine.Roots.SelectMany(g => g.GetComponentsInChildren<TMPro.TextMeshProUGUI>()), t => t.text == "Novice");
 
             two.Sync("x", "23", "y", "-19", "chat", "Bonjour !", "chatSeq", "2");
