@@ -36,7 +36,8 @@ public class CTFMatch : MonoBehaviour
     // Set while travelling back to the lobby.
     public static bool pendingEntrance;
 
-    static bool firstAnswer = true;
+    // Per client, so a client opened again after Shut places the player once more.
+    bool firstAnswer = true;
 
     string acted = "";
     string lastState = "";

@@ -94,6 +94,8 @@ public class CharacterCreation : MonoBehaviour
             {
                 if (Keys.Confirm)
                 {
+                    // One save at a time: the keys wait for its reply.
+                    ready = false;
                     StartCoroutine(CompleteCreation());
                 }
             }
@@ -293,6 +295,7 @@ public class CharacterCreation : MonoBehaviour
             if (www.result != UnityWebRequest.Result.Success)
             {
                 Debug.Log(www.error);
+                ready = true;
             }
             else
             {

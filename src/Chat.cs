@@ -226,8 +226,12 @@ public class Chat : MonoBehaviour
 	public static void Add(string line)
 	{
 		Log.Add(line);
+		// The oldest line going moves every line up one, and the view with them.
 		if (Log.Count > LogMax)
+		{
 			Log.RemoveAt(0);
+			Scroll = Mathf.Max(0, Scroll - 1);
+		}
 		// Follow the newest line only when you are sitting on it, so a line
 		// arriving mid-read does not jump away from where you are.
 		if (Scroll >= Log.Count - LogLines - 1)

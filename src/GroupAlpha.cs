@@ -22,6 +22,8 @@ public class GroupAlpha : MonoBehaviour
     public string[] layersTopFirst = { "Weapon", "Head", "Hairstyle", "Body", "Skeleton" };
     /// <summary>Reference values must be unique per live material.</summary>
     static int nextStencilRef = 1;
+    /// <summary>The material made for this character; Unity does not collect it, so it goes with him.</summary>
+    Material material;
     /// <summary>
     /// Runs once per character. Every renderer found gets one shared material carrying its own
     /// stencil reference, so the layers of one character mask each other but not another
@@ -45,12 +47,16 @@ public class GroupAlpha : MonoBehaviour
         }
         // One new material per character, so the stencil reference set next is not shared with any
         // other character.
-        var material = new Material(shader);
+        material = new Material(shader);
         material.SetFloat("_StencilRef", NextRef());
         foreach (var r in parts) r.sharedMaterial = material;
         // Sorting orders are reassigned after the material swap, so the shader sees the layers in
         // the listed order.
         Order(parts);
+    }
+    void OnDestroy()
+    {
+        if (material != null) Destroy(material);
     }
     /// <summary>
     /// Returns the renderers in layersTopFirst order. Names that are missing, nested deeper, or

@@ -28,8 +28,11 @@ public class LoginQueue : MonoBehaviour
             // Request and wait for the desired page.
             yield return www.SendWebRequest();
 
+            // Without the character there is nothing to load, so the application quits as it does
+            // without a session.
             if (www.result != UnityWebRequest.Result.Success) {
                 Debug.Log(www.error);
+                Application.Quit();
             }
             else {
                 string response = www.downloadHandler.text;

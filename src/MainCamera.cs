@@ -35,9 +35,11 @@ public class MainCamera : MonoBehaviour
         }
 
         // Pulls the limits in by half the view so the edges of the view stay on the map. If the
-        // map is narrower than the view, min ends up above max.
+        // map is narrower or shorter than the view, the view stays centred on it that way.
         bottomLeftLimit = bounds.min + new Vector3(halfWidth, halfHeight, 0f);
         topRightLimit = bounds.max - new Vector3(halfWidth, halfHeight, 0f);
+        if (bottomLeftLimit.x > topRightLimit.x) { bottomLeftLimit.x = topRightLimit.x = bounds.center.x; }
+        if (bottomLeftLimit.y > topRightLimit.y) { bottomLeftLimit.y = topRightLimit.y = bounds.center.y; }
 
         playerNameUI = GameObject.Find("/Player/PlayerName/Text");
 

@@ -333,8 +333,8 @@ public class MenuEquipment
 		if (Gear.Version == seenVersion && !changed) { return; }
 		seenVersion = Gear.Version;
 		// The list for the slot is fetched again while one is being chosen, so new or removed
-		// pieces show; row itself is left as it is.
-		if (row >= 0) { choices = Gear.ForSlot(slot); }
+		// pieces show; row is pulled back onto the last row when the list got shorter.
+		if (row >= 0) { choices = Gear.ForSlot(slot); row = Mathf.Min(row, choices.Count); Scroll(); }
 		Redraw();
 	}
 

@@ -492,8 +492,9 @@ public class MenuItems
         seenVersion = Inventory.Version;
         int count = Inventory.Bag.Count;
         // After a drop or use shrinks the bag, the cursor is pulled back onto the last item, or 0
-        // when empty.
+        // when empty, and the list scrolls back so no row below the last item is shown.
         if (row >= count) { row = Mathf.Max(0, count - 1); }
+        top = Mathf.Clamp(top, 0, Mathf.Max(0, count - VisibleRows));
         Redraw();
     }
 

@@ -388,6 +388,7 @@ public class MenuShop : MonoBehaviour
 
     IEnumerator FetchStock()
     {
+        ShopKeeper asked = keeper;
         string url = "https://game.example/v2/shop.php?do=list"
                    + "&items="  + Join(keeper.items)
                    + "&equips=" + Join(keeper.equipment);
@@ -395,6 +396,8 @@ public class MenuShop : MonoBehaviour
         using (UnityWebRequest www = UnityWebRequest.Get(url))
         {
             yield return www.SendWebRequest();
+            // A reply for a shop closed since, or left for another merchant, is dropped.
+            if (keeper != asked) yield break;
             if (www.result != UnityWebRequest.Result.Success)
             {
                 Debug.LogWarning("[MenuShop] stock failed: " + www.error + "\n" + url);
@@ -736,10 +739,12 @@ public class MenuShop : MonoBehaviour
         ItemSlot s = MineAt(row);
         if (s == null) { Sfx.Play(gameObject, "error"); return; }
 
+        // Pays the half price per unit. Selling 3 of a good that costs 25 pays 3 * 12 = 36. The
+        // price is read before the drop, while the row is still this good.
+        int pay = n * UnitPrice(row);
         // When the count covers the whole stack, 0 is passed instead of n.
         Inventory.Drop(s.slot, n >= s.qty ? 0 : n);
-        // Pays the half price per unit. Selling 3 of a good that costs 25 pays 3 * 12 = 36.
-        Globals.kimas += n * UnitPrice(row);
+        Globals.kimas += pay;
         if (NetSync.instance != null) NetSync.instance.PersistNow();
         Sfx.Play(gameObject, "select");
     }
@@ -862,7 +867,9 @@ public class MenuShop : MonoBehaviour
 
     int Held(int i)
     {
-        ItemSlot s = tab == Sell ? MineAt(i) : null;
+        // On the buy tab, the stack of the same goods the bag already holds.
+        ItemSlot s = tab == Sell ? MineAt(i)
+                   : ItemAt(i) != null ? Inventory.Bag.Find(b => b != null && b.id == ItemAt(i).id) : null;
         return s != null ? s.qty : 0;
     }
 

@@ -56,6 +56,15 @@ public class SpriteFlash : MonoBehaviour
 		running = StartCoroutine(Blink(duration, times));
 	}
 
+	// Disabling the object stops the blink mid-way; it ends here instead, on the base alpha.
+	void OnDisable()
+	{
+		if (running == null)
+			return;
+		running = null;
+		SetAlpha(baseAlpha);
+	}
+
 	IEnumerator Blink(float duration, int times)
 	{
 		// With times 0 or less the loop never runs and the sprites simply go back to the base

@@ -325,10 +325,11 @@ public class SunShadows : MonoBehaviour
         }
 
         masker.targetTexture = mask;
-        masker.orthographicSize = extra;
-        // Camera aspect is width over height; halfWidth over extra follows the snapped width, not
-        // the main camera's aspect.
-        masker.aspect = halfWidth / extra;
+        // The snapped size, the one the shader's rect is given below.
+        masker.orthographicSize = halfHeight;
+        // Camera aspect is width over height; halfWidth over halfHeight follows the snapped size,
+        // not the main camera's aspect.
+        masker.aspect = halfWidth / halfHeight;
         masker.nearClipPlane = main.nearClipPlane;
         masker.farClipPlane = main.farClipPlane;
         masker.transform.rotation = main.transform.rotation;
@@ -463,6 +464,9 @@ public class SunShadows : MonoBehaviour
         // Points the global at black before release so no shader samples a freed texture.
         Shader.SetGlobalTexture(MaskId, Texture2D.blackTexture);
         mask.Release();
+        // Release frees only the GPU memory; the texture object itself is destroyed too.
+        if (Application.isPlaying) Destroy(mask);
+        else DestroyImmediate(mask);
         mask = null;
         shotTaken = false;
     }

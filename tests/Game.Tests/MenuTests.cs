@@ -1,5 +1,6 @@
 // The menus and trade: the main menu, Objets, Equipements, the shop and the inn, then the rules they rest on.
 using System.Linq;
+using System.Text.Json.Nodes;
 using Host;
 using UnityEngine;
 using UnityEngine.InputSystem;
@@ -184,6 +185,14 @@ namespace Game.Tests
             Press(Key.UpArrow, Key.UpArrow, Key.Space);                  // Vide / Retirer
             Assert.Equal(0, Globals.gear_atk);
             Assert.Equal("", Gear.NameInSlot(0));
+
+            Press(Key.Space, Key.DownArrow, Key.DownArrow);              // the axe's row, when the
+            game.Server.Data["shop"]["start_gear"] = new JsonArray(101); // gear comes back without it
+            Globals.uid = "Other";
+            Gear.Refresh();
+            Assert.True(Wait(() => Gear.Find(103) == null));
+            Press(Key.Space);                                            // the cursor is on the last row
+            Assert.Equal("Epée courte", Gear.NameInSlot(0));
         }
 
         [Fact]
@@ -317,6 +326,7 @@ namespace Game.Tests
             Press(Key.DownArrow, Key.Space);                     // Epée longue, 150: too dear
             Assert.Equal("error", Heard().Split(',').Last());
 
+            Inventory.Bag.Remove(Item(Plume));                   // a full bag with no Plume stack
             for (int i = Inventory.Bag.Count; i < 50; i++) Inventory.Bag.Add(new ItemSlot { slot = 100 + i, id = 90 + i, qty = 1 });
             Press(Key.UpArrow, Key.UpArrow, Key.UpArrow, Key.Space, Key.Digit1, Key.Space, Key.Space);   // one Plume
             Assert.Equal("Sac plein.", Chat.Log.Last());

@@ -389,6 +389,10 @@ namespace Game.Tests
             Play.Run(1.05f);
             damage.Hit(5);
             Assert.Equal(hp - 10, Globals.currentHP);
+            var body = Player;
+            body.SetActive(false);                                   // hidden mid-blink
+            body.SetActive(true);
+            Assert.All(SpriteFlash.BodyParts(body), r => Assert.Equal(1f, r.color.a));
         }
     }
 }

@@ -75,6 +75,12 @@ namespace Game.Tests
             Play.Type("Aria");
             Play.Press(Key.Tab);
             Play.Type("wrong");
+            string server = Environment.GetEnvironmentVariable("GAME_SERVER");
+            Environment.SetEnvironmentVariable("GAME_SERVER", "http://127.0.0.1:9");   // the network drops
+            Play.Press(Key.Enter);
+            Assert.False(Launch.allowLaunch);
+            Assert.True(Play.Until(() => Launch.allowLaunch));
+            Environment.SetEnvironmentVariable("GAME_SERVER", server);
             Play.Press(Key.Enter);
             Assert.True(Play.Until(() => Said("<color=#DD0000>Mot de passe incorrect.</color>")));
             Assert.True(Play.Until(() => Launch.allowLaunch));
@@ -84,6 +90,22 @@ namespace Game.Tests
             Play.Press(Key.Enter);
             Assert.True(Play.Until(() => Said("Connexion en cours...")));
             Assert.True(Play.Until(() => GameObject.Find("/Player") != null));
+        }
+
+        [Fact]
+        public void ACharacterThatCannotBeFetchedQuits()
+        {
+            using var game = new Play();
+            Assert.True(Play.Until(() => Launch.allowLaunch));
+            Play.Press(Key.Tab);
+            Play.Type("Aria");
+            Play.Press(Key.Tab);
+            Play.Type("aria123");
+            Play.Press(Key.Enter);
+            Assert.True(Play.Until(() => Said("Connexion en cours...")));
+            Environment.SetEnvironmentVariable("GAME_SERVER", "http://127.0.0.1:9");
+            Assert.True(Play.Until(() => Engine.Quit));
+            Assert.Equal("LoginQueue", Scenes.Current);
         }
 
         [Fact]
