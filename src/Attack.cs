@@ -21,10 +21,10 @@ public class Attack : MonoBehaviour {
     {
         RefreshSkin();
 
-        var body = GetComponent<Rigidbody2D>();
-        if (body != null)
+        var rb = GetComponent<Rigidbody2D>();
+        if (rb != null)
         {
-            body.sleepMode = RigidbodySleepMode2D.NeverSleep;
+            rb.sleepMode = RigidbodySleepMode2D.NeverSleep;
         }
     }
 

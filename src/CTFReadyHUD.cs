@@ -113,12 +113,12 @@ public class CTFReadyHUD : MonoBehaviour
     }
 
     // --- the team's name with its ready line: "V Pret (3)" / "X Pas pret" ---
-    static string Line(string label, int secondsLeft, TeamZone.Side side)
+    static string Line(string label, int ready, TeamZone.Side side)
     {
         // ToHtmlStringRGB drops alpha, giving the six hex digits the colour tag expects.
         string tag = "<color=#" + ColorUtility.ToHtmlStringRGB(TeamZone.Colour(side)) + ">" + label + "</color>";
         // A positive value shows the green ready line with the number in brackets, e.g. 3 gives "V
         // Pret (3)"; zero or below shows the red "Pas pret".
-        return secondsLeft > 0 ? tag + "\n<color=#5FD35F>V</color> Pret (" + secondsLeft + ")" : tag + "\n<color=#D35F5F>X</color> Pas pret";
+        return ready > 0 ? tag + "\n<color=#5FD35F>V</color> Pret (" + ready + ")" : tag + "\n<color=#D35F5F>X</color> Pas pret";
     }
 }

@@ -32,7 +32,7 @@ public class CarriedBody : MonoBehaviour
     public static void Apply (string heldBy, string carrierMap,
         float carrierX, float carrierY)
     {
-        var wasCarried = CarrierUid;
+        var previousCarrier = CarrierUid;
         CarrierUid = string.IsNullOrEmpty(heldBy) ? "" : heldBy;
 
         if (Carried && instance == null)
@@ -47,7 +47,7 @@ public class CarriedBody : MonoBehaviour
             Lock();
             FollowThroughDoors(carrierMap, carrierX, carrierY);
         }
-        else if (wasCarried != "")
+        else if (previousCarrier != "")
         {
             Unlock();
         }
@@ -108,10 +108,10 @@ public class CarriedBody : MonoBehaviour
             return;
         }
 
-        var sprite = player.GetComponent<CrateBody>();
-        if (sprite != null)
+        var crate = player.GetComponent<CrateBody>();
+        if (crate != null)
         {
-            sprite.HoldOffset = by;
+            crate.HoldOffset = by;
         }
     }
 

@@ -100,11 +100,11 @@ public static class Combat
 
         // Example: attack 40, defense 10 gives round(1600 / 50) = 32; variance is round(3.84) = 4,
         // so the hit is 28..36.
-        float @base = Mathf.RoundToInt((float)(attack * attack) / (attack + defense));
+        float baseDamage = Mathf.RoundToInt((float)(attack * attack) / (attack + defense));
         // Variance is at least 1, so even a base of 1 can roll 0..2, and MinDamage lifts the 0 to
         // 1.
-        int variance = Mathf.Max(1, Mathf.RoundToInt(@base * VariancePercent / 100f));
-        return Mathf.Max(MinDamage, (int)@base + Random.Range(-variance, variance + 1));
+        int variance = Mathf.Max(1, Mathf.RoundToInt(baseDamage * VariancePercent / 100f));
+        return Mathf.Max(MinDamage, (int)baseDamage + Random.Range(-variance, variance + 1));
     }
 
     /// <summary>

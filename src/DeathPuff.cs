@@ -33,12 +33,12 @@ public class DeathPuff : MonoBehaviour
         where.x += pixelsX / Ppu;
         where.y += pixelsY / Ppu;
 
-        GameObject pug = new GameObject("DeathPuff");
-        pug.transform.position = new Vector3(where.x, where.y, 0);
-        SpriteRenderer sr = pug.AddComponent<SpriteRenderer>();
+        GameObject go = new GameObject("DeathPuff");
+        go.transform.position = new Vector3(where.x, where.y, 0);
+        SpriteRenderer sr = go.AddComponent<SpriteRenderer>();
         sr.sprite = sprites[0];
         sr.sortingOrder = Order;
-        DeathPuff puff = pug.AddComponent<DeathPuff>();
+        DeathPuff puff = go.AddComponent<DeathPuff>();
         // The coroutine runs on the new object itself, so destroying it ends the animation cleanly
         // and nothing outside needs to hold a reference.
         puff.StartCoroutine(puff.Run(sr));

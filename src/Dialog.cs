@@ -47,16 +47,16 @@ public class Dialog : MonoBehaviour
 
     public static void Show(params string[] sentences)
     {
-        Open2(false, sentences);
+        OpenPages(false, sentences);
     }
 
     /// The sign box: same pages, same close keys, its own frame.
     public static void ShowSign(params string[] sentences)
     {
-        Open2(true, sentences);
+        OpenPages(true, sentences);
     }
 
-    private static void Open2(bool sign, string[] sentences)
+    private static void OpenPages(bool sign, string[] sentences)
     {
         // Empty or null text never opens a box; a dialog already open is replaced, starting again
         // at page 0.

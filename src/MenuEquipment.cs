@@ -465,9 +465,9 @@ public class MenuEquipment
 	{
 		if (row < 0)
 		{
-			float top = SlotRowY(slot);
+			float slotY = SlotRowY(slot);
 			hand.anchoredPosition = new Vector2(SlotHandXAbs,
-				-(top + SlotRowPitch / 2f - HandH / 2f + SlotHandDrop));
+				-(slotY + SlotRowPitch / 2f - HandH / 2f + SlotHandDrop));
 			return;
 		}
 		// The row is held within the visible rows, so the hand stays on the panel even when top

@@ -387,9 +387,9 @@ public class MenuItems
         }
         // The item is found again by slot number, since the bag may have changed while the
         // question was open.
-        int id = slot.slot;
+        int bagSlot = slot.slot;
         // "Jeter tout" empties the stack; "une fois" takes one.
-        Inventory.Drop(id, prompt.Picked == 0 ? 1 : 0);
+        Inventory.Drop(bagSlot, prompt.Picked == 0 ? 1 : 0);
         Sfx.Play(panel.gameObject, "select", 1f);
         Done();
     }
@@ -397,10 +397,10 @@ public class MenuItems
     private void ConfirmSlot()
     {
         // Positions 1 to 15.
-        int v;
+        int position;
         // Empty or out-of-range input, such as "0" or "16", clears the entry and asks again
         // instead of moving on.
-        if (!int.TryParse(typed, out v) || v < 1 || v > 15)
+        if (!int.TryParse(typed, out position) || position < 1 || position > 15)
         {
             typed = "";
             prompt.Type("Attribuer a quelle position ?", "");

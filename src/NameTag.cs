@@ -82,10 +82,10 @@ public class NameTag : MonoBehaviour
             scaler.matchWidthOrHeight = 1f;   // match height
         }
 
-        var go2 = new GameObject("Name", typeof(RectTransform));
-        go2.transform.SetParent(canvas.transform, false);
+        var labelObject = new GameObject("Name", typeof(RectTransform));
+        labelObject.transform.SetParent(canvas.transform, false);
 
-        label = go2.AddComponent<TextMeshProUGUI>();
+        label = labelObject.AddComponent<TextMeshProUGUI>();
         label.fontSize = FontSize;
         label.color = Color.white;
 

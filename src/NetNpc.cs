@@ -75,9 +75,9 @@ public class NetNpc : MonoBehaviour
         body = GetComponentInChildren<SpriteRenderer>();
         if (body == null)
         {
-            GameObject parent = new GameObject("Body");
-            parent.transform.SetParent(transform, false);
-            body = parent.AddComponent<SpriteRenderer>();
+            GameObject child = new GameObject("Body");
+            child.transform.SetParent(transform, false);
+            body = child.AddComponent<SpriteRenderer>();
         }
     }
 
@@ -221,13 +221,13 @@ public class NetNpc : MonoBehaviour
         Vector2 step = steps[Random.Range(0, steps.Length)];
 
         Vector2 now = transform.position;
-        Vector2 next2 = now + step * StepDistance;
+        Vector2 goal = now + step * StepDistance;
         // If the step would leave the leash circle, the opposite step is taken instead; the
         // opposite step is not checked against the leash, so the character can sit past the leash
         // edge.
-        if (Vector2.Distance(next2, home) > leash) next2 = now - step * StepDistance;
+        if (Vector2.Distance(goal, home) > leash) goal = now - step * StepDistance;
 
-        target = next2;
+        target = goal;
     }
 
     private void Follow()

@@ -67,9 +67,9 @@ public class OtherPlayerSetup : MonoBehaviour
     /// </summary>
     void UpdateName()
     {
-        var dead = transform.Find("PlayerName");
+        var prefabName = transform.Find("PlayerName");
         // The prefab's own name child is turned off once, so it never doubles with the NameTag.
-        if (dead != null && dead.gameObject.activeSelf) dead.gameObject.SetActive(false);
+        if (prefabName != null && prefabName.gameObject.activeSelf) prefabName.gameObject.SetActive(false);
 
         if (nameTag == null) nameTag = gameObject.AddComponent<NameTag>();
         nameTag.Show(nickname, !boxed);

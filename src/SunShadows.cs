@@ -80,8 +80,8 @@ public class SunShadows : MonoBehaviour
     // source itself everywhere else - never a see-through hole through the world.
     static Material ground;
 
-    // The layer the mask camera was turned off for, so it can be put back.
-    int hiddenFrom = -1;
+    // The layers the main camera was turned off for, so they can be put back.
+    int hiddenSolid = -1;
     int hiddenArt = -1;
 
     /// <summary>
@@ -163,9 +163,9 @@ public class SunShadows : MonoBehaviour
         solids = new Renderer[0];
         solidWas = new Material[0];
 
-        if (main != null && hiddenFrom >= 0) main.cullingMask |= 1 << hiddenFrom;
+        if (main != null && hiddenSolid >= 0) main.cullingMask |= 1 << hiddenSolid;
         if (main != null && hiddenArt >= 0) main.cullingMask |= 1 << hiddenArt;
-        hiddenFrom = -1;
+        hiddenSolid = -1;
         hiddenArt = -1;
 
         Free();
@@ -314,7 +314,7 @@ public class SunShadows : MonoBehaviour
 
             // Seen from below, the main camera would draw the whole world over its own shadow.
             main.cullingMask &= ~(1 << solidLayer);
-            hiddenFrom = solidLayer;
+            hiddenSolid = solidLayer;
         }
 
         if (artLayer >= 0)
