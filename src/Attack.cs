@@ -129,14 +129,14 @@ public class Attack : MonoBehaviour {
             weaponTr.localPosition =
                 Charset.AttackWeaponOffset(player_anim_direction);
 
-            for (var i = 0; i < 9; i++)
+            for (var i = 0; i < Charset.AttackFrames; i++)
             {
                 // Frames 0..4 carry the live hitbox, 5..8 are the recovery.
                 SetPartsForAttack(player_anim_direction, i);
                 weaponTr.GetComponent<SpriteRenderer>().sprite =
                     weapon[Charset.WeaponAttack(player_anim_direction, i)];
 
-                var on = i < 5;
+                var on = i < Charset.AttackHitboxFrames;
                 var attackCollider = hitbox.GetComponent<BoxCollider2D>();
                 attackCollider.enabled = on;
                 hitbox.GetComponent<SpriteRenderer>().enabled = on;
@@ -146,7 +146,7 @@ public class Attack : MonoBehaviour {
                     SwingHit.Apply(attackCollider, Globals.uid, alreadyHit);
                 }
 
-                yield return new WaitForSeconds(0.0324f);
+                yield return new WaitForSeconds(Charset.AttackFrameTime);
             }
         }
 

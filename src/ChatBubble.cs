@@ -236,7 +236,7 @@ public class ChatBubble : MonoBehaviour
 		rt.anchoredPosition = new Vector2(0f, 12f);
 		TextMeshProUGUI t = rt.gameObject.AddComponent<TextMeshProUGUI>();
 		// Size, colour and alignment are set after the style so they override it.
-		TextStyle.Apply(t, "Fonts & Materials/BubbleText");
+		TextStyle.Apply(t, TextStyle.Bubble);
 		t.fontSize = FontSize;
 		t.color = Color.black;
 		t.alignment = TextAlignmentOptions.Center;

@@ -185,13 +185,13 @@ public class ChatUI : MonoBehaviour
             int wrapped = WrappedLines(string.Join("\n", shown));
             // Five wrapped lines fill the box; going past five with more than one message drops
             // the oldest again. A single message that wraps past five lines is still kept whole.
-            if (wrapped > 5 && shown.Count > 1)
+            if (wrapped > Chat.LogLines && shown.Count > 1)
             {
                 shown.RemoveAt(0);                                 // the oldest one no longer fits: stop
                 break;
             }
             // Exactly five lines is full, so no older message is tried.
-            if (wrapped >= 5)
+            if (wrapped >= Chat.LogLines)
             {
                 break;
             }

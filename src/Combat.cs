@@ -32,11 +32,11 @@ public static class Combat
     /// <summary>
     /// Max HP is at least 1. Example: level 10, vit 30 gives 41 + 70 + 10 = 121.
     /// </summary>
-    public static int MaxHp(int level, int vit = 25) { return Mathf.Max(1, BaseHp + level * HpPerLevel + Mathf.RoundToInt((vit - StatBase) * VitHpPerPoint)); }
+    public static int MaxHp(int level, int vit = StatBase) { return Mathf.Max(1, BaseHp + level * HpPerLevel + Mathf.RoundToInt((vit - StatBase) * VitHpPerPoint)); }
     /// <summary>
     /// Max MP has no floor and can go negative at very low mag and level.
     /// </summary>
-    public static int MaxMp(int level, int mag = 25) { return BaseMp + level * MpPerLevel + Mathf.RoundToInt((mag - StatBase) * MagMpPerPoint); }
+    public static int MaxMp(int level, int mag = StatBase) { return BaseMp + level * MpPerLevel + Mathf.RoundToInt((mag - StatBase) * MagMpPerPoint); }
 
     // Crit chance in percent: 0.1 per point of luck above the target's
     // defense, between 0 and CritChanceMax.

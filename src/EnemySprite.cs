@@ -89,7 +89,7 @@ public class EnemySprite : MonoBehaviour
 
         // With stepTime 0.18, a walkTimer of 0.4 gives index 2, frame 2; when not stepping the
         // standing frame 1 is shown.
-        int step = stepping ? WalkCycle[(int)(walkTimer / stepTime) % WalkCycle.Length] : 1;
+        int step = stepping ? WalkCycle[(int)(walkTimer / stepTime) % WalkCycle.Length] : Charset.Stand;
 
         string dir = enemy != null ? enemy.dir : "down";
         target.sprite = frames[Charset.Part(dir, step)];

@@ -46,7 +46,7 @@ public class Load : MonoBehaviour
         if (VersionCheck.outOfDate) {
             console.text += DateTime.Now.ToString("[HH:mm:ss]") + " <color=#DD0000>Une nouvelle mise à jour est disponible pour Shin Sekai Online CLASSIC. Veuillez la télécharger pour continuer. Une nouvelle fenêtre va s'ouvrir.</color>\n";
             // Give the player a moment to read it before the page appears.
-            yield return new WaitForSeconds(3f);
+            yield return new WaitForSeconds(VersionCheck.OpenAfter);
             VersionCheck.Download();
             yield break;
         }

@@ -92,7 +92,7 @@ public class NameTag : MonoBehaviour
         label.alignment = TextAlignmentOptions.Center;
         label.raycastTarget = false;        // must never eat a click meant for the game
         label.richText = false;             // a name may contain < and >
-        TextStyle.Apply(label, "Fonts & Materials/PlayerName");
+        TextStyle.Apply(label, TextStyle.PlayerName);
 
         // TMP's RectTransform is in UI units, NOT world-space units.
         var rt = label.rectTransform;
