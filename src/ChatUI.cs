@@ -57,7 +57,7 @@ public class ChatUI : MonoBehaviour
 
         // The clip rect is the bar minus BarPad on each side, so the text never runs under the bar
         // art's edges.
-        barClip = Panel("BarClip", null).GetComponent<RectTransform>();
+        barClip = Panel("BarClip", null);
         barClip.SetParent(bar, false);
         barClip.anchorMin = new Vector2(0f, 0f);
         barClip.anchorMax = new Vector2(1f, 1f);

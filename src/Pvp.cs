@@ -85,12 +85,11 @@ public class Pvp : MonoBehaviour
         // An overlay holding the keyboard makes the key a silent no-op, with no error sound.
         if (Chat.Typing || Dialog.Open || MainMenu.Open || Music.Active) return;
 
-        bool forced = Forced;
         // Toggling is allowed only inside a safe zone, where hits cannot land. Outside one the
         // switch stays as it was.
         bool safe = MapConfig.Current != null && MapConfig.Current.safeZone;
 
-        if (forced)
+        if (Forced)
         {
             Sfx.Play(gameObject, "error");
             return;
