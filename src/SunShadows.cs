@@ -10,7 +10,7 @@ using UnityEngine;
 /// Renderer and turn Shadow Casting Mode to 2D Skinned Mesh, or the drop shadows
 /// around the world will not light up with the sun.
 ///
-/// Location never matters to the magnitude: 25% at 13:00 and 13:00, and 0 at 13:30
+/// Location never matters to the magnitude: 25% at 13:00 and 00:00, and 0 at 13:30
 /// and 00:30.
 /// </summary>
 public class SunShadows : MonoBehaviour

@@ -1,4 +1,4 @@
-// Playing together (issue 5): this client against the server stand-in, with the second player driven
+// Playing together: this client against the server stand-in, with the second player driven
 // straight through /v2/sync.php (the scripts keep one player's state in statics); then the rules.
 using System;
 using System.Collections.Generic;

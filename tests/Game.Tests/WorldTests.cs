@@ -1,4 +1,4 @@
-// The world (issue 3): walking, chat, signs, teleports, day and night, death and revival, the PvP switch,
+// The world: walking, chat, signs, teleports, day and night, death and revival, the PvP switch,
 // experience and the scenery, played through the host's maps; then the rules they rest on.
 using System;
 using System.Linq;
