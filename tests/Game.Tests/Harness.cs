@@ -67,14 +67,20 @@ namespace Game.Tests
         /// <summary>Launcher to world: waits for the checks, logs in, and waits for the map.</summary>
         public void LogIn(string name = "Aria", string password = "aria123")
         {
+            FillLogin(name, password);
+            Press(Key.Enter);
+            Assert.True(Until(() => Scenes.Current.StartsWith("Scenes/") && GameObject.Find("/Player") != null
+                || Scenes.Current == "Scenes/CharacterCreation"), "no map after the login");
+        }
+
+        /// <summary>Waits for the launcher's checks and types the name and password, without sending them.</summary>
+        public static void FillLogin(string name, string password)
+        {
             Assert.True(Until(() => Launch.allowLaunch), "the launcher never allowed a login");
             Engine.Press(Key.Tab); Engine.Step(0.02f);
             Type(name);
             Engine.Press(Key.Tab); Engine.Step(0.02f);
             Type(password);
-            Press(Key.Enter);
-            Assert.True(Until(() => Scenes.Current.StartsWith("Scenes/") && GameObject.Find("/Player") != null
-                || Scenes.Current == "Scenes/CharacterCreation"), "no map after the login");
         }
 
         // The scripts keep their state in statics; each test starts from their first values.

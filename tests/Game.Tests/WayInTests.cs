@@ -70,11 +70,7 @@ namespace Game.Tests
         public void RefusedLoginIsShownAndASecondTryWorks()
         {
             using var game = new Play();
-            Assert.True(Play.Until(() => Launch.allowLaunch));
-            Play.Press(Key.Tab);
-            Play.Type("Aria");
-            Play.Press(Key.Tab);
-            Play.Type("wrong");
+            Play.FillLogin("Aria", "wrong");
             string server = Environment.GetEnvironmentVariable("GAME_SERVER");
             Environment.SetEnvironmentVariable("GAME_SERVER", "http://127.0.0.1:9");   // the network drops
             Play.Press(Key.Enter);
@@ -96,11 +92,7 @@ namespace Game.Tests
         public void ACharacterThatCannotBeFetchedQuits()
         {
             using var game = new Play();
-            Assert.True(Play.Until(() => Launch.allowLaunch));
-            Play.Press(Key.Tab);
-            Play.Type("Aria");
-            Play.Press(Key.Tab);
-            Play.Type("aria123");
+            Play.FillLogin("Aria", "aria123");
             Play.Press(Key.Enter);
             Assert.True(Play.Until(() => Said("Connexion en cours...")));
             Environment.SetEnvironmentVariable("GAME_SERVER", "http://127.0.0.1:9");
